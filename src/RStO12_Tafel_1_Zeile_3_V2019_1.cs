@@ -33,12 +33,6 @@ namespace Subassembly
                     bGenerateNewProxyDll = true;
                 }
             }
-            else
-            {
-                // Neither the proxy nor the template exists, so no proxy can be built: all cached
-                // members stay null and every public call will throw NullReferenceException.
-                return;
-            }
 
             if (bGenerateNewProxyDll)
             {
