@@ -66,8 +66,8 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load, lookup or construction failure is swallowed, leaving the remaining fields
-            // null; the public methods then fail only when called.
+            // Any load, lookup or construction failure is thrown on with its cause, as a compile
+            // error is, so the type fails with TypeInitializationException.
             try
             {
                 System.Reflection.Assembly asm = System.Reflection.Assembly.LoadFrom(dllFile);
@@ -83,9 +83,9 @@ namespace Subassembly
                 // One proxy instance is shared by all instances of this class.
                 _subassemblyProxy = System.Activator.CreateInstance(t);
             }
-            catch(System.Exception)
+            catch(System.Exception e)
             {
-
+                throw new System.ApplicationException("Failed to load the proxy assembly " + dllFile, e);
             }
         }
 
