@@ -43,10 +43,7 @@ namespace Subassembly
                 newProxySourceCode = newProxySourceCode.Replace("%XamlFileName_Proxy%", "12367d8132344c038d1c0fd520de156a");
                 newProxySourceCode = newProxySourceCode.Replace("%Version_Proxy%", "13.0.613.0");
 
-                string assemblyReferenced1 = "System.Windows.Forms.dll";
-                string assemblyReferenced2 = "Microsoft.CSharp.dll";
-                string assemblyReferenced3 = "System.dll";
-                string[] assembliesReferenced = new string[] { assemblyReferenced1, assemblyReferenced2, assemblyReferenced3 };
+                string[] assembliesReferenced = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // The compiler writes to the same path, so any outdated proxy is removed before
                 // the new one is written.
